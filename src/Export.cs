@@ -251,9 +251,7 @@ namespace PlusWorkflowExport
                     SystemLogger.logInfo("indexId:" + indexId);
                     SystemLogger.logInfo("value:" + value);
 
-                    // Untyped indexes keep the empty string here, so they are never sent even
-                    // though the log says the value is unchanged.
-                    String finalValue = "";
+                    String finalValue = value;
                     if (plusWorkflowRSData.dicPlusWorkflowFieldsTypes.ContainsKey(entry.Value))
                     {
                         finalValue = checkValueType(value, plusWorkflowRSData.dicPlusWorkflowFieldsTypes[entry.Value]);
@@ -500,7 +498,7 @@ namespace PlusWorkflowExport
                 {
                     // Invariant culture means "3.5" is accepted and "3,5" is rejected regardless
                     // of machine locale.
-                    double.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+                    double.Parse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
                     return value;
                 }
                 return value;
