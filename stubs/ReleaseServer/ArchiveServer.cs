@@ -164,18 +164,15 @@ namespace ReleaseServer
         /// </summary>
         private int SaveDocument(String classId, String fileName, byte[] content)
         {
-            lock (listener)
+            if (!classes.ContainsKey(classId))
             {
-                if (!classes.ContainsKey(classId))
-                {
-                    return 0;
-                }
-                int id = Directory.GetDirectories(storagePath).Length + 1;
-                String folder = Path.Combine(storagePath, id.ToString());
-                Directory.CreateDirectory(folder);
-                File.WriteAllBytes(Path.Combine(folder, Path.GetFileName(fileName)), content);
-                return id;
+                return 0;
             }
+            int id = Directory.GetDirectories(storagePath).Length + 1;
+            String folder = Path.Combine(storagePath, id.ToString());
+            Directory.CreateDirectory(folder);
+            File.WriteAllBytes(Path.Combine(folder, Path.GetFileName(fileName)), content);
+            return id;
         }
     }
 }
