@@ -86,13 +86,13 @@ namespace ABBYY.FlexiCapture
             Type = type;
         }
 
-        public Object Value { get; set; }
-        public String Text { get; set; }
-        public String Name { get; set; }
-        public String FullName { get; set; }
-        public TExportFieldType Type { get; set; }
+        public Object Value { get; }
+        public String Text { get; }
+        public String Name { get; }
+        public String FullName { get; }
+        public TExportFieldType Type { get; }
         public IFields Children { get; set; }
-        public IFields Items { get; set; }
+        public IFields Items { get; }
     }
 
     /// <summary>
@@ -107,8 +107,8 @@ namespace ABBYY.FlexiCapture
             ImageFile = imageFile;
         }
 
-        public String ImageSource { get; set; }
-        public String ImageFile { get; set; }
+        public String ImageSource { get; }
+        public String ImageFile { get; }
     }
 
     public class Pages : List<Page>, IPages
