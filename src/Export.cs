@@ -209,8 +209,10 @@ namespace PlusWorkflowExport
                 String exportFolder = createExportFolder(docRef.BatchName);
                 String fileName = exportImages(docRef, options, exportFolder);
 
-                // Field values must be collected before the index loop below, which looks each
-                // mapped field up by full name and throws if it was empty or absent.
+                // Field values must be collected afresh for each document before the index loop
+                // below, which looks each mapped field up by full name and throws if it was empty
+                // or absent.
+                plusWorkflowRSData.dicFlexiFieldsValues.Clear();
                 exportFields(docRef.Children);
                 SystemLogger.logInfo("document exported to:" + fileName);
 

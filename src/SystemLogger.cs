@@ -124,10 +124,10 @@ namespace PlusWorkflowExport
                     }
                     
 
-                    // If every attempt failed, file is null and AutoFlush throws here, so the
-                    // constructor fails.
+                    // If every attempt failed, no file is open and logging stays off.
                     logInfo("Start");
-                    file.AutoFlush = true;
+                    if (file_read)
+                        file.AutoFlush = true;
                 }
 
                 logInfo("app_dir:" + app_dir);
@@ -204,14 +204,15 @@ namespace PlusWorkflowExport
 
 
         /// <summary>
-        /// Closing resets isInit so a later Init call can reopen the log; calling it before Init
-        /// throws because file is null.
+        /// Closing resets isInit so a later Init call can reopen the log; with no file opened there
+        /// is nothing to close.
         /// </summary>
         public static void clearLogger()
         {
             if (LogType.CompareTo("fileLog") == 0)
             {
-                file.Close();
+                if (file != null)
+                    file.Close();
                 isInit = false;
             }
         }

@@ -112,16 +112,21 @@ namespace Tests
             group.Children = new Fields { new Field("Numer", "Faktura\\Numer", number), new Field("Data", "Faktura\\Data", date) };
             document.Children.Add(group);
             document.Children.Add(new Field("Opis", "Opis", "zwykły opis"));
+            return document;
+        }
+
+        private void MapInvoice()
+        {
             Init();
             export.AddFlexiCapturePlusWorkflowMapping("Faktura\\Numer", "Numer");
             export.AddFlexiCapturePlusWorkflowMapping("Faktura\\Data", "Data");
             export.AddFlexiCapturePlusWorkflowMapping("Opis", "Opis");
-            return document;
         }
 
         [Fact]
         public void ExportDocumentUploadsTheFileAndItsCheckedIndexes()
         {
+            MapInvoice();
             Document document = Invoice("12a", "13.12.2026");
 
             export.ExportDocument(document, new ExportImageSavingOptions());
@@ -131,11 +136,17 @@ namespace Tests
             Assert.Equal(new[] { "11;2026-12-13", "12;zwykły opis" }, File.ReadAllLines(folder + "storage/1/indexes.txt"));
             Assert.False(export.plusWorkflowRSData.dicFlexiFieldsValues.ContainsKey("Faktura"));
             Assert.Empty(Directory.GetFiles(folder + "temp"));
+
+            Document next = Invoice("7", "14.12.2026");
+            export.ExportDocument(next, new ExportImageSavingOptions());
+
+            Assert.Equal(new[] { "10;7", "11;2026-12-14", "12;zwykły opis" }, File.ReadAllLines(folder + "storage/2/indexes.txt"));
         }
 
         [Fact]
         public void ExportDocumentFailsWhenAMappedFieldIsEmpty()
         {
+            MapInvoice();
             Document document = Invoice(null, "13.12.2026");
 
             export.ExportDocument(document, new ExportImageSavingOptions());
