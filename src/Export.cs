@@ -52,7 +52,7 @@ namespace PlusWorkflowExport
         public void InitExport(string sTempPath, string wsdl, string className, string username, string password)
         {
 
-            Boolean cokolwiek = false;
+            Boolean classFound = false;
 
             plusWorkflowRSData.wsdl = wsdl;
             plusWorkflowRSData.className = className;
@@ -100,7 +100,7 @@ namespace PlusWorkflowExport
                 String[] docclassDef = docclassString.Split(';');
                 if (docclassDef[1].CompareTo(className) == 0)
                 {
-                    cokolwiek = true;
+                    classFound = true;
                     plusWorkflowRSData.classId = docclassDef[0];
                     break;
                 }
@@ -108,7 +108,7 @@ namespace PlusWorkflowExport
 
             // Without a class id the later index lookup and every upload would be meaningless, so
             // initialisation stops here.
-            if (!cokolwiek)
+            if (!classFound)
             {
                 throw new Exception("Nie znaleziono klasy dokumentów o nazwie:" + className);
             }
@@ -317,7 +317,7 @@ namespace PlusWorkflowExport
         /// <summary>
         /// The batch name is ignored; every document goes into the configured temp folder.
         /// </summary>
-        private string createExportFolder(String definitionName)
+        private string createExportFolder(String batchName)
         {
             String exportFolder = plusWorkflowRSData.tempPath;
 
@@ -350,8 +350,8 @@ namespace PlusWorkflowExport
                     if (docRef.Pages[i].ImageSource.StartsWith(kvp.Key, true, new System.Globalization.CultureInfo("en-US")))
                     {
                         SystemLogger.logInfo("email protocol:" + kvp.Key);
-                        int lastIndex = docRef.Pages[i].ImageSource.IndexOf("attachment:");
-                        String f = docRef.Pages[i].ImageSource.Substring(lastIndex + "attachment:".Length + 1);
+                        int attachmentIndex = docRef.Pages[i].ImageSource.IndexOf("attachment:");
+                        String f = docRef.Pages[i].ImageSource.Substring(attachmentIndex + "attachment:".Length + 1);
                         SystemLogger.logInfo("email fileName:" + f);
                         f = f.Substring(1, f.Length - 2);
                         filename = Path.GetFileName(f);

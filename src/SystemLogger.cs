@@ -16,16 +16,16 @@ namespace PlusWorkflowExport
             bool result = false;
             if (!string.IsNullOrEmpty(destDir)   && System.IO.Directory.Exists(destDir))
             {
-                string sTempDir = "temp_" + Path.GetRandomFileName();
-                string fileName = destDir + sTempDir + ".log";
+                string sTempName = "temp_" + Path.GetRandomFileName();
+                string fileName = destDir + sTempName + ".log";
 
                 try
                 {
-                    StreamWriter file2 = new StreamWriter(fileName, true);
+                    StreamWriter testFile = new StreamWriter(fileName, true);
                     // The logger is not initialised yet during start-up, so this line is dropped
                     // there.
                     logInfo("New file created with name:" + fileName);
-                    file2.Close();
+                    testFile.Close();
                     File.Delete(fileName);
                     return true;
 
@@ -73,9 +73,9 @@ namespace PlusWorkflowExport
                     }
                 }
 
-                bool file_read = false;
-                String temp_file = "PlusWorkfowRelease";
-                String log_file = app_dir + temp_file + ".log";
+                bool file_opened = false;
+                String log_name = "PlusWorkfowRelease";
+                String log_file = app_dir + log_name + ".log";
                 
 
                 // Logging is always to file; the eventLog default only matters before
@@ -91,7 +91,7 @@ namespace PlusWorkflowExport
                     {
                         
                         file = new StreamWriter(log_file, true);
-                        file_read = true;
+                        file_opened = true;
 
                     }
                     catch (Exception e)
@@ -101,13 +101,13 @@ namespace PlusWorkflowExport
                         String cause = e.Message;
                         // When the main log is locked, numbered names are tried, e.g.
                         // PlusWorkfowRelease1.log, up to 10000 attempts.
-                        while (!file_read)
+                        while (!file_opened)
                         {
                             try
                             {
-                                log_file = app_dir + temp_file + i + ".log";
+                                log_file = app_dir + log_name + i + ".log";
                                 file = new StreamWriter(log_file, true);
-                                file_read = true;
+                                file_opened = true;
                                 logInfo("New file created with name:" + log_file+" becease:"+cause);
                             } catch (Exception e2)
                             {
@@ -126,7 +126,7 @@ namespace PlusWorkflowExport
 
                     // If every attempt failed, no file is open and logging stays off.
                     logInfo("Start");
-                    if (file_read)
+                    if (file_opened)
                         file.AutoFlush = true;
                 }
 
