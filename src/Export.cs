@@ -425,7 +425,7 @@ namespace PlusWorkflowExport
             {
                 return field.Value == null;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return true;
             }
@@ -505,7 +505,7 @@ namespace PlusWorkflowExport
                 }
                 return value;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 SystemLogger.logError("Error parsing value:" + value + " with type:" + type);
                 return null;

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Security.Principal;
 
 
 namespace PlusWorkflowExport
@@ -53,7 +52,6 @@ namespace PlusWorkflowExport
         {
             if (!isInit)
             {
-                string whoamiName = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
                 string app_dir = logPath;
 
                 // Fallback order: given path, fixed default, application folder, then the default
@@ -80,8 +78,7 @@ namespace PlusWorkflowExport
 
                 // Logging is always to file; the eventLog default only matters before
                 // initialisation.
-                String type = "fileLog";
-                LogType = type;
+                LogType = "fileLog";
                 if (LogType.CompareTo("fileLog") == 0)
                 {
                     // Set before the file is opened so logInfo works on retries; reset if no file
@@ -131,7 +128,7 @@ namespace PlusWorkflowExport
                 }
 
                 logInfo("app_dir:" + app_dir);
-                logDebug("logType:" + type);
+                logDebug("logType:" + LogType);
                 logInfo("app_dir_org:" + app_dir);
                 logDebug("logPath_org:" + logPath);
             }
@@ -161,7 +158,6 @@ namespace PlusWorkflowExport
         {
             if (isInit)
             {
-                LogType.CompareTo("eventLog");
                 if (LogType.CompareTo("fileLog") == 0)
                 {
                     log(file, message);
@@ -173,7 +169,6 @@ namespace PlusWorkflowExport
         {
             if (isInit)
             {
-                LogType.CompareTo("eventLog");
                 if (LogType.CompareTo("fileLog") == 0)
                 {
                     log(file, message);
